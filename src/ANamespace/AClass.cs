@@ -617,14 +617,13 @@ namespace ANamespace
 
 		
 
-			// Aprotocol is the field, which this class never assigns, so dwProtocol is 0 here
-			// rather than the protocol negotiated in conectar.
-			pioSendRequest.dwProtocol = Aprotocol;
+			// Protocol is the protocol negotiated in conectar.
+			pioSendRequest.dwProtocol = Protocol;
 			// The value 8 is the size of the two-int SCARD_IO_REQUEST header.
 			pioSendRequest.cbPciLength = 8;
 			
 		
-			pioRecvRequest.dwProtocol = Aprotocol;
+			pioRecvRequest.dwProtocol = Protocol;
 			pioRecvRequest.cbPciLength = 8;
 
 			// The receive PCI passed is pioSendRequest; pioRecvRequest is filled in but never
@@ -739,9 +738,8 @@ namespace ANamespace
 			tmpStr = "";
 			indx = 0;
 
-			// Bytes are read until the first zero; if the record holds 32 non-zero bytes the loop
-			// runs on into the status word and beyond, stopping only at a later zero.
-			while (RecvBuff[indx] != 0){
+			// Bytes are read until the first zero or the end of the record, before the status word.
+			while (indx < dataLen && RecvBuff[indx] != 0){
 				tmpStr = tmpStr + Chr(RecvBuff[indx]);
 				indx = indx + 1;
 			}
