@@ -3,12 +3,14 @@
  * neither; it is not the real library. winscard.targets builds it into libwinscard.so beside the
  * programs that run ANamespace. It exports the nine functions that ModWinsCard declares, with
  * int-sized handles and results. Read at each call: STANDIN_READER=absent takes the reader away,
- * STANDIN_CARD=absent takes the card out of it.
+ * STANDIN_CARD=absent takes the card out of it, STANDIN_CARD=blank puts in a blank card at each
+ * connect, and STANDIN_ATR, in hex, gives the card another ATR of up to 33 bytes.
  *
  * The card keeps its memory as long as the process: files FF 02, FF 04 and FF 07 exist from the
  * start, and record n of FF 04 (record length, record count, 00, 00, file id high, low) defines a
  * user file, whose records are slot n of the memory below.
  */
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 
@@ -38,10 +40,23 @@ static int contextos[HANDLES], tarjetas[HANDLES], siguiente = 0x100;
 static unsigned char memoria[SISTEMA + REGISTROS][REGISTROS][LARGO];
 static int actual = -1;
 
-static int ausente(const char *variable)
+static int vale(const char *variable, const char *esperado)
 {
 	const char *valor = getenv(variable);
-	return valor != NULL && strcmp(valor, "absent") == 0;
+	return valor != NULL && strcmp(valor, esperado) == 0;
+}
+
+/* The card's ATR into atr, which holds 33 bytes; gives its length. */
+static int leerATR(unsigned char *atr)
+{
+	const char *hex = getenv("STANDIN_ATR");
+	int largo = 0;
+	if (hex == NULL) {
+		memcpy(atr, ATR, sizeof ATR);
+		return sizeof ATR;
+	}
+	while (largo < 33 && strlen(hex) >= 2 * largo + 2 && sscanf(hex + 2 * largo, "%2hhx", &atr[largo]) == 1) largo++;
+	return largo;
 }
 
 static int abrir(int *tabla, int *handle)
@@ -97,7 +112,7 @@ int SCardReleaseContext(int hContext)
 int SCardListReaders(int hContext, const char *mszGroups, char **mszReaders, int *pcchReaders)
 {
 	if (buscar(contextos, hContext) == NULL) return SCARD_E_INVALID_HANDLE;
-	if (ausente("STANDIN_READER")) return SCARD_E_NO_READERS_AVAILABLE;
+	if (vale("STANDIN_READER", "absent")) return SCARD_E_NO_READERS_AVAILABLE;
 	if (*pcchReaders != -1) return SCARD_E_INVALID_PARAMETER;
 	*pcchReaders = sizeof LECTORA + 1;
 	*mszReaders = calloc(1, sizeof LECTORA + 1);
@@ -110,7 +125,8 @@ int SCardConnect(int hContext, const char *szReader, int dwShareMode, int dwPref
 {
 	if (buscar(contextos, hContext) == NULL) return SCARD_E_INVALID_HANDLE;
 	if (szReader == NULL || strcmp(szReader, LECTORA) != 0) return SCARD_E_UNKNOWN_READER;
-	if (ausente("STANDIN_CARD")) return SCARD_E_NO_SMARTCARD;
+	if (vale("STANDIN_CARD", "absent")) return SCARD_E_NO_SMARTCARD;
+	if (vale("STANDIN_CARD", "blank")) memset(memoria, 0, sizeof memoria);
 	int resultado = abrir(tarjetas, phCard);
 	if (resultado != SCARD_S_SUCCESS) return resultado;
 	actual = -1;
@@ -135,10 +151,13 @@ int SCardEndTransaction(int hCard, int dwDisposition)
 
 int SCardStatus(int hCard, const char *szReaderName, int *pcchReaderLen, int *pdwState, int *pdwProtocol, unsigned char *pbAtr, int *pcbAtrLen)
 {
+	unsigned char atr[33];
+	int largo = leerATR(atr);
+
 	if (buscar(tarjetas, hCard) == NULL) return SCARD_E_INVALID_HANDLE;
-	if (*pcbAtrLen < (int)sizeof ATR) return SCARD_E_INSUFFICIENT_BUFFER;
-	memcpy(pbAtr, ATR, sizeof ATR);
-	*pcbAtrLen = sizeof ATR;
+	if (*pcbAtrLen < largo) return SCARD_E_INSUFFICIENT_BUFFER;
+	memcpy(pbAtr, atr, largo);
+	*pcbAtrLen = largo;
 	return SCARD_S_SUCCESS;
 }
 

@@ -29,6 +29,21 @@ namespace ANamespace.Tests
 		public void IdentificarTarjeta_DaElATREnHex()
 		{
 			Assert.Equal(ATR, new AClass().identificarTarjeta());
+
+			// An ATR of 32 bytes fills the buffer that leerATR and escribirDatos hand SCardStatus
+			string atrLargo = "3B" + new string('7', 62);
+			setenv("STANDIN_ATR", atrLargo, 1);
+			try
+			{
+				IHSCard tarjeta = new AClass();
+				Assert.Equal(atrLargo, tarjeta.identificarTarjeta());
+				Assert.Equal("OK", tarjeta.DarFormatoenTarjeta());
+				Assert.Equal("OK", tarjeta.escribirenTarjeta("atr largo"));
+			}
+			finally
+			{
+				unsetenv("STANDIN_ATR");
+			}
 		}
 
 		[Fact]
@@ -74,14 +89,17 @@ namespace ANamespace.Tests
 			Assert.Contains(linea, System.IO.File.ReadAllText(archivo));
 		}
 
-		[Fact]
-		public void EscribirNull_DaErrorYDeshaceLosPasos()
+		[Theory]
+		[InlineData(null)]
+		// 33 characters, one more than the record of CC 33 holds
+		[InlineData("ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456")]
+		public void EscribirNullOMasLargoQueElRegistro_DaErrorYDeshaceLosPasos(string texto)
 		{
 			IHSCard tarjeta = new AClass();
 			Assert.Equal("OK", tarjeta.DarFormatoenTarjeta());
 			Assert.Equal("OK", tarjeta.escribirenTarjeta("antes"));
 
-			Assert.Equal("ERROR en escribirDatos(DatosToW)", tarjeta.escribirenTarjeta(null));
+			Assert.Equal("ERROR en escribirDatos(DatosToW)", tarjeta.escribirenTarjeta(texto));
 
 			Assert.Equal("antes", tarjeta.LeerEnTarjeta());
 		}
@@ -101,6 +119,23 @@ namespace ANamespace.Tests
 				unsetenv(variable);
 			}
 			Assert.Equal(ATR, new AClass().identificarTarjeta());
+		}
+
+		[Fact]
+		public void TarjetaEnBlanco_EscribirYLeerDanError()
+		{
+			// The card answers 6A 82 to the select of CC 33, which a blank card does not have
+			setenv("STANDIN_CARD", "blank", 1);
+			try
+			{
+				IHSCard tarjeta = new AClass();
+				Assert.Equal("ERROR en escribirDatos(DatosToW)", tarjeta.escribirenTarjeta("sin formato"));
+				Assert.Equal("ERROR en escribirDatos(DatosToW)", tarjeta.LeerEnTarjeta());
+			}
+			finally
+			{
+				unsetenv("STANDIN_CARD");
+			}
 		}
 
 		[Fact]

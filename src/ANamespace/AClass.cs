@@ -21,8 +21,8 @@ namespace ANamespace
 		private byte[] SendBuff = new byte[262];
 		private byte[] RecvBuff = new byte[262];
 		/// <summary>
-		/// The staging buffer for record data caps the text written by escribirDatos at 56
-		/// characters.
+		/// The staging buffer for record data; escribirDatos takes no more text than the record
+		/// holds.
 		/// </summary>
 		private byte[] tmpArray = new byte[56];
 		private byte[] array = new byte[256];
@@ -500,16 +500,22 @@ namespace ANamespace
 				dataLen = 0x20;	
 			}
 
-			// The SelectFile result is not checked here, so a failed select only shows up as a
-			// failed write.
+			// Text longer than the record would be cut short.
+			if(strDatosToW.Length > dataLen){
+				return false;
+			}
+
+			// A failed select would leave the write to the file selected before.
 			SelectFile(HiAddr, LoAddr);
+			if (retcode != 0){
+				return false;
+			}
 			tmpStr = "";
 			tmpStr = strDatosToW;
 			Array.Clear(tmpArray, 0, tmpArray.Length);
 
 			for (indx = 0;indx<tmpStr.Length;indx++){
-				// Each character becomes one ASCII byte; input longer than 56 characters overruns
-				// tmpArray and throws before anything is sent.
+				// Each character becomes one ASCII byte.
 				tmpArray[indx] = (byte)Asc(tmpStr.Substring(indx, 1));
 			}
 
@@ -523,9 +529,8 @@ namespace ANamespace
 			}
 	            
 			ANamespace.CLoggerNamespace.CLogger.Append("Datos leidos estan siendo grabados en la tarjeta.", CLoggerNamespace.CLogger.COMM );
-			// nBytes claims 32 bytes of room while atrBuf holds 31, so an ATR of the maximum
-			// length would not fit.
-			byte[] atrBuf = new byte[31];
+			// nBytes gives SCardStatus the 32 bytes of room that atrBuf holds.
+			byte[] atrBuf = new byte[32];
 			nBytes = 32;
 			Aprotocol = 0;
 			ActiveProtocol = 0;
@@ -630,9 +635,11 @@ namespace ANamespace
 			// handed to the call.
 			retcode = ModWinsCard.SCardTransmit(hCard, ref pioSendRequest, ref SendBuff[0], SendBuffLen, ref pioSendRequest, ref RecvBuff[0], ref RecvBuffLen);
 		
+			// A status word other than 90 00 is the card rejecting the command; retcode then holds it.
+			if (retcode == ModWinsCard.SCARD_S_SUCCESS && (RecvBuff[RecvBuffLen - 2] != 0x90 || RecvBuff[RecvBuffLen - 1] != 0x00)){
+				retcode = RecvBuff[RecvBuffLen - 2] << 8 | RecvBuff[RecvBuffLen - 1];
+			}
 		
-			// retcode holds only the PC/SC transport result; the card's status word in RecvBuff is
-			// logged but never checked, so a card-level rejection still reads as success.
 			if (retcode != ModWinsCard.SCARD_S_SUCCESS){
 				ANamespace.CLoggerNamespace.CLogger.Append("ERROR: SCardTransmit Error!", CLoggerNamespace.CLogger.COMM );
 			}
@@ -796,13 +803,19 @@ namespace ANamespace
 			tmpArray[2] = 0x03;
 			tmpArray[3] = 0x00;
 
-			// Case 0 skips the duplicate send. This write's result is not checked before moving on
-			// to FF 04.
+			// Case 0 skips the duplicate send.
 			writeRecord(0, 0, 4, 4, ref tmpArray);
+			if (retcode != 0){
+				ANamespace.CLoggerNamespace.CLogger.Append("ERROR Card UNSUCCESS", CLoggerNamespace.CLogger.COMM );
+				return false;
+			}
 
 			ANamespace.CLoggerNamespace.CLogger.Append("Select FF 04", CLoggerNamespace.CLogger.COMM );
-			// Its select result is not checked; the SubmitIC status that follows overwrites it.
 			SelectFile(0xFF, 0x04);
+			if (retcode != 0){
+				ANamespace.CLoggerNamespace.CLogger.Append("ERROR Card UNSUCCESS", CLoggerNamespace.CLogger.COMM );
+				return false;
+			}
 
 			ANamespace.CLoggerNamespace.CLogger.Append("Submit Code", CLoggerNamespace.CLogger.COMM );
 			SubmitIC();
@@ -867,7 +880,7 @@ namespace ANamespace
 
 		/// <summary>
 		/// Sends the 8-byte IssuerCode with P1 = 0x07 to unlock issuer-level access; the card's
-		/// answer is checked only through the transport result.
+		/// answer is left in retcode.
 		/// </summary>
 		private void SubmitIC()
 		{
@@ -951,8 +964,8 @@ namespace ANamespace
 		}
 		public string leerATR(){
 			int Aprotocol, ActiveProtocol, nBytes;
-            byte[] atrBuf = new byte[31];
-			// nBytes is 32 while atrBuf holds 31, the same mismatch as in escribirDatos.
+            byte[] atrBuf = new byte[32];
+			// nBytes is the 32 bytes of room that atrBuf holds.
 			nBytes = 32;
 			Aprotocol = 0;
 			ActiveProtocol = 0;
