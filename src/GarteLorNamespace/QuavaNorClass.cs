@@ -1439,14 +1439,26 @@ namespace GarteLorNamespace
 
             
 
+            // Text longer than the record would be cut short, or overrun tmpArray.
+            if (strDatosToW.Length > dataLen)
+            {
+                return false;
+            }
+
             //Step 1 --> SelectFile
             SelectFile(HiAddr, LoAddr);
+            if (retcode != 0x0)
+            {
+                return false;
+            }
 
             //Step 2 --writeRecord(0, 0, dataLen, dataLen, data to file "Add" for file selected)(in tmpArray())
             tmpStr = "";
 
             tmpStr = strDatosToW;
             indx = 0;
+            // The rest of the record is zeros, not the bytes of an earlier write.
+            Array.Clear(tmpArray, 0, tmpArray.Length);
 
 
             //Generacion del arreglo con los datos en Hexdemical dentro del array tmpArray
@@ -1454,16 +1466,14 @@ namespace GarteLorNamespace
             {
 
 
-                // Each character becomes one ASCII byte in tmpArray, which holds 64 bytes, so text
-                // longer than 64 characters throws IndexOutOfRangeException. Non-ASCII characters
-                // come out as the ASCII encoder's replacement byte.
+                // Each character becomes one ASCII byte in tmpArray. Non-ASCII characters come out
+                // as the ASCII encoder's replacement byte.
                 tmpArray[indx] = (byte)Asc(tmpStr.Substring(indx, 1));
                 indx++;
             }
             //Creo el archivo completo en ASCII dentro de la Tarjeta...
             writeRecord(1, 0, dataLen, dataLen, ref tmpArray);
-            // Only the second transmit inside writeRecord sets the retcode checked here. The
-            // result of the SelectFile above is never looked at.
+            // Only the second transmit inside writeRecord sets the retcode checked here.
             if (retcode != 0x0)
             {
                 return false;
@@ -1471,7 +1481,7 @@ namespace GarteLorNamespace
 
             //---Lo ultimo abajo en copias de Visual 
             CLoggerNamespace.CLogger.Append("Datos leidos estan siendo grabados en la tarjeta.", CLoggerNamespace.CLogger.COMM);
-            pbAtr = new byte[31];
+            pbAtr = new byte[32];
             pcbAtrLen = 32;
             pdwState = 0;
             len = 0;
@@ -1525,12 +1535,15 @@ namespace GarteLorNamespace
             apdu.IsSend = true;//-->Se indica que son datos a enviar a la tarjeta
 
             CLoggerNamespace.CLogger.Append("SENDING DATA TO CARD - COMMAND SENDER", CLoggerNamespace.CLogger.COMM);
-            // The result of the transmit is not looked at. The method returns true whenever
-            // SCardStatus succeeds afterwards. The card's reply is left in sTemp.
+            // A failed transmit returns false. The card's reply is left in sTemp.
             PerformTransmitAPDU(ref apdu);
+            if (retcode != 0x0)
+            {
+                return false;
+            }
             int iPdwStatus;
             int cching;
-            byte[] pbAtr = new byte[31];
+            byte[] pbAtr = new byte[32];
             int cch = 32;
             iPdwStatus = 0;
             cching = 0;
@@ -1566,6 +1579,7 @@ namespace GarteLorNamespace
             }
 
             apdu.Data = array;
+            Array.Clear(array, 0, array.Length);
             System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
             byte[] bytes = encoding.GetBytes(strDataToPin);
 
@@ -1573,8 +1587,8 @@ namespace GarteLorNamespace
             apdu.bINS = 36;    //--> 36 - comando para cambiar el PIN en la tarjeta
             apdu.bP1 = 0;   //--> 0
             apdu.bP2 = 0;   //--> 0
-            // P3 is fixed at 8 whatever the PIN length. A shorter PIN is padded with leftover
-            // bytes of the shared array, and a PIN over 256 characters throws.
+            // P3 is fixed at 8 whatever the PIN length. A shorter PIN is padded with zeros, and a
+            // PIN over 256 characters throws.
             apdu.bP3 = 8; //--> 8
             for (int iIndex1 = 0; iIndex1 < bytes.Length; ++iIndex1)
             {
@@ -1587,7 +1601,7 @@ namespace GarteLorNamespace
             PerformTransmitAPDU(ref apdu);
             int iPdwStatus;
             int cching;
-            byte[] pbAtr = new byte[31];
+            byte[] pbAtr = new byte[32];
             int cch = 32;
             iPdwStatus = 0;
             cching = 0;
@@ -1638,7 +1652,7 @@ namespace GarteLorNamespace
             PerformTransmitAPDU(ref apdu);
             int iPdwStatus;
             int cching;
-            byte[] pbAtr = new byte[31];
+            byte[] pbAtr = new byte[32];
             int cch = 32;
             iPdwStatus = 0;
             cching = 0;
@@ -1668,6 +1682,7 @@ namespace GarteLorNamespace
 
             //Prepara la Informacion del APDU a enviar
             apdu.Data = array;
+            Array.Clear(array, 0, array.Length);
             System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
             byte[] bytes = encoding.GetBytes(strDataToCard);
 
@@ -1687,7 +1702,7 @@ namespace GarteLorNamespace
             PerformTransmitAPDU(ref apdu);
             int iPdwStatus;
             int cching;
-            byte[] pbAtr = new byte[31];
+            byte[] pbAtr = new byte[32];
             int cch = 32;
             iPdwStatus = 0;
             cching = 0;
@@ -1730,7 +1745,7 @@ namespace GarteLorNamespace
             PerformTransmitAPDU(ref apdu);
             int iPdwStatus;
             int cching;
-            byte[] pbAtr = new byte[31];
+            byte[] pbAtr = new byte[32];
             int cch = 32;
             iPdwStatus = 0;
             cching = 0;
@@ -1846,8 +1861,7 @@ namespace GarteLorNamespace
 
                     break;
                 // Counts outside 0x0A to 0x0F copy nothing, but the record is still written, with
-                // zeros after the header. The method returns true whatever the card answers to
-                // that write.
+                // zeros after the header.
                 default:
                     CLoggerNamespace.CLogger.Append("CASE DEFAULT: " + String.Format("{0:x2}", num_historical_byte).ToUpper(), CLoggerNamespace.CLogger.COMM);
                     break;
@@ -1859,6 +1873,10 @@ namespace GarteLorNamespace
             // up to 15 historical bytes copied from offset 2. The whole 35-byte buffer is copied
             // into apdu.Data first.
             writeRecord(0, 0, 35, 17, ref length);
+            if (retcode != 0x0)
+            {
+                return false;
+            }
 
             return true;
         }
@@ -1956,9 +1974,8 @@ namespace GarteLorNamespace
             */
             ModWinsCard.SCARD_IO_REQUEST pioSendPci;
 
-            // Aprotocol is never assigned in this class, so it keeps its default of 0. Protocol,
-            // the value set by SCardConnect, is a different field.
-            pioSendPci.dwProtocol = Aprotocol;
+            // Protocol is the protocol negotiated by SCardConnect.
+            pioSendPci.dwProtocol = Protocol;
             // cbPciLength 8 is the size of the two 4-byte DWORD fields of SCARD_IO_REQUEST.
             pioSendPci.cbPciLength = 8;
 
@@ -2087,8 +2104,6 @@ namespace GarteLorNamespace
                 LoAddr = (byte)17;
                 dataLen = 10;
             }
-            // There is no branch for 4, although escribirDatos writes file 4. Selector 4 reuses
-            // the address from the last call.
             if (inFileSelector == 2)
             {
                 HiAddr =(byte) 0xBB;//187 en decimal
@@ -2100,6 +2115,12 @@ namespace GarteLorNamespace
                 HiAddr = (byte)0xCC;//204 en decimal
                 LoAddr = (byte) 51;
                 dataLen =(byte) 32;
+            }
+            if (inFileSelector == 4)
+            {
+                HiAddr = (byte)0xDD;//221 en decimal
+                LoAddr = (byte) 68;
+                dataLen = (byte) 64;
             }
 
 
@@ -2125,9 +2146,9 @@ namespace GarteLorNamespace
             //******SI TODO SALIO BIEN ARMO UN STRING FINAL Y LO MANDO A PANTALLA Y TERMINO UN CARACTER DISTINTO DE 0
             tmpStr = "";            
             indx = 0;
-            // Reads RecvBuff up to the first zero byte, not up to dataLen. A file that is full
-            // with no zero runs on into the status bytes and whatever is left in the buffer.
-            while (RecvBuff[indx] != 0)
+            // Reads RecvBuff up to the first zero byte or the end of the record, before the
+            // status bytes.
+            while (indx < dataLen && RecvBuff[indx] != 0)
             {
                 tmpStr = tmpStr + Chr(RecvBuff[indx]);
                 indx = indx + 1;
@@ -2191,15 +2212,25 @@ namespace GarteLorNamespace
             // caseType 0 sends this 4-byte record once to the file FF 02 selected above.
             writeRecord(0, 0, 0x04, 0x04, ref tmpArray);
 
+            if (retcode != 0x0)
+            {
+                CLoggerNamespace.CLogger.Append("ERROR Card UNSUCCESS", CLoggerNamespace.CLogger.COMM);
+                return false;
+            }
+
 
 
             /*
             *	User File 0x AA 11 is defined
             */
             CLoggerNamespace.CLogger.Append("Select FF 04", CLoggerNamespace.CLogger.COMM);
-            // The result of selecting FF 04 is not checked. The retcode tested below comes from
-            // SubmitIC.
             SelectFile((byte)0xFF, (byte)0x04);
+
+            if (retcode != 0x0)
+            {
+                CLoggerNamespace.CLogger.Append("ERROR Card UNSUCCESS", CLoggerNamespace.CLogger.COMM);
+                return false;
+            }
             CLoggerNamespace.CLogger.Append("Submit Code", CLoggerNamespace.CLogger.COMM);
             SubmitIC(byFormatoICCode, byCodeNo);
 
@@ -2433,13 +2464,12 @@ namespace GarteLorNamespace
         {
             
             int pcchLen;
-            byte[] pbAtr = new byte[31];
+            byte[] pbAtr = new byte[32];
             int cch = 32;
             int state = 0;
             int len = 0;
 
-            // pbAtr holds 31 bytes while cch says 32. cch is then used as the loop bound, so a
-            // reply of 32 bytes would read past the array.
+            // pbAtr holds the 32 bytes that cch says. cch is then the ATR's length, the loop bound.
             retCode = ModWinsCard.SCardStatus(hCard, _strLectora, ref state, ref len, ref Protocol, ref pbAtr[0], ref cch);
 
             if (retCode != ModWinsCard.SCARD_S_SUCCESS)
