@@ -472,9 +472,9 @@ namespace ANamespace
 			// Fixed at 3, so the record always goes to file CC 33 with a 0x20 (32) byte length;
 			// the other branches are kept for files AA 11 and BB 22.
 			int FileForRecord = 3;
-			int ActiveProtocol, nBytes;
+			int State, nBytes;
 			int indx;
-			int Aprotocol; 
+			int ReaderLen; 
 			// The incoming text is logged before the null check, so a null argument logs an empty
 			// value first.
 			ANamespace.CLoggerNamespace.CLogger.Append("ERROR: strDatosToW: " + strDatosToW, CLoggerNamespace.CLogger.COMM );
@@ -532,12 +532,12 @@ namespace ANamespace
 			// nBytes gives SCardStatus the 32 bytes of room that atrBuf holds.
 			byte[] atrBuf = new byte[32];
 			nBytes = 32;
-			Aprotocol = 0;
-			ActiveProtocol = 0;
+			ReaderLen = 0;
+			State = 0;
 
 			// SCardStatus is called only to confirm the card is still present; the ATR string
 			// built below is not returned.
-			retCode = ModWinsCard.SCardStatus(hCard, _strLectora, ref Aprotocol, ref ActiveProtocol, ref Protocol, ref atrBuf[0], ref nBytes);
+			retCode = ModWinsCard.SCardStatus(hCard, _strLectora, ref ReaderLen, ref State, ref Protocol, ref atrBuf[0], ref nBytes);
 
 			if (retCode != ModWinsCard.SCARD_S_SUCCESS){
 				ANamespace.CLoggerNamespace.CLogger.Append("retCode != ModWinsCard.SCARD_S_SUCCESS", CLoggerNamespace.CLogger.COMM );
@@ -710,19 +710,19 @@ namespace ANamespace
 		{
 			// Only the 3 branch is ever taken, selecting file CC 33 with 0x20-byte records, which
 			// matches the file escribirDatos writes.
-			int Lectora = 3, indx;
+			int FileForRecord = 3, indx;
 
-			if(Lectora == 1){
+			if(FileForRecord == 1){
 				HiAddr = 0xAA;
 				LoAddr = 0x11;
 				dataLen = 0x0A;
 			}
-			if(Lectora ==2){
+			if(FileForRecord ==2){
 				HiAddr = 0xBB;
 				LoAddr = 0x22;
 				dataLen = 0x10;		
 			}
-			if(Lectora == 3){
+			if(FileForRecord == 3){
 				HiAddr = 0xCC;
 				LoAddr = 0x33;
 				dataLen = 0x20;		
@@ -910,23 +910,23 @@ namespace ANamespace
 		/// </summary>
 		public void EscribirLog(string strLine)
 		{
-			System.IO.StreamWriter objReader;
+			System.IO.StreamWriter objWriter;
 
-			string sPath = System.DateTime.Today.ToString("yyyy-MM-dd");
+			string sDate = System.DateTime.Today.ToString("yyyy-MM-dd");
 			string path_neutral = "C:\\Usuario\\Pr\\Proyecto\\DLL lectora\\lectoradll\\Log";
 			if (!System.IO.Directory.Exists(path_neutral)){
 				System.IO.Directory.CreateDirectory(path_neutral);
 			}
-			if(!System.IO.File.Exists("C:\\Usuario\\Pr\\Proyecto\\DLL lectora\\lectoradll\\Log\\logfile" + sPath + ".txt")){
-				objReader = new System.IO.StreamWriter("C:\\Usuario\\Pr\\Proyecto\\DLL lectora\\lectoradll\\Log\\logfile" + sPath + ".txt");								
+			if(!System.IO.File.Exists("C:\\Usuario\\Pr\\Proyecto\\DLL lectora\\lectoradll\\Log\\logfile" + sDate + ".txt")){
+				objWriter = new System.IO.StreamWriter("C:\\Usuario\\Pr\\Proyecto\\DLL lectora\\lectoradll\\Log\\logfile" + sDate + ".txt");								
 			}else{
-				objReader = System.IO.File.AppendText("C:\\Usuario\\Pr\\Proyecto\\DLL lectora\\lectoradll\\Log\\logfile" + sPath + ".txt");				
+				objWriter = System.IO.File.AppendText("C:\\Usuario\\Pr\\Proyecto\\DLL lectora\\lectoradll\\Log\\logfile" + sDate + ".txt");				
 			}
-			objReader.WriteLine(System.DateTime.Now);
-			objReader.WriteLine(": ");
-			objReader.WriteLine(strLine);
-			objReader.WriteLine();
-			objReader.Close();
+			objWriter.WriteLine(System.DateTime.Now);
+			objWriter.WriteLine(": ");
+			objWriter.WriteLine(strLine);
+			objWriter.WriteLine();
+			objWriter.Close();
 		}
 
 
@@ -963,14 +963,14 @@ namespace ANamespace
 			return true;	
 		}
 		public string leerATR(){
-			int Aprotocol, ActiveProtocol, nBytes;
+			int ReaderLen, State, nBytes;
             byte[] atrBuf = new byte[32];
 			// nBytes is the 32 bytes of room that atrBuf holds.
 			nBytes = 32;
-			Aprotocol = 0;
-			ActiveProtocol = 0;
+			ReaderLen = 0;
+			State = 0;
 			
-			retCode = ModWinsCard.SCardStatus(hCard, _strLectora, ref Aprotocol, ref ActiveProtocol, ref Protocol, ref atrBuf[0], ref nBytes);
+			retCode = ModWinsCard.SCardStatus(hCard, _strLectora, ref ReaderLen, ref State, ref Protocol, ref atrBuf[0], ref nBytes);
 			if (retCode != ModWinsCard.SCARD_S_SUCCESS) return "ERROR";
 			tmpStr = "";
 			

@@ -14,9 +14,9 @@ namespace ANamespace.CLoggerNamespace
 
 		public static void Append(string strLine, string strCanal)
 		{
-			string sPath = System.DateTime.Today.ToString("yyyy-MM-dd");
+			string sDate = System.DateTime.Today.ToString("yyyy-MM-dd");
 			System.IO.Directory.CreateDirectory("Log");
-			System.IO.File.AppendAllText(System.IO.Path.Combine("Log", strCanal + sPath + ".txt"), System.DateTime.Now + ": " + strLine + Environment.NewLine);
+			System.IO.File.AppendAllText(System.IO.Path.Combine("Log", strCanal + sDate + ".txt"), System.DateTime.Now + ": " + strLine + Environment.NewLine);
 		}
 	}
 }
