@@ -507,16 +507,14 @@ namespace ANamespace
 
 			// A failed select would leave the write to the file selected before.
 			SelectFile(HiAddr, LoAddr);
-			if (retcode != 0){
+			if (retcode != ModWinsCard.SCARD_S_SUCCESS){
 				return false;
 			}
-			tmpStr = "";
-			tmpStr = strDatosToW;
 			Array.Clear(tmpArray, 0, tmpArray.Length);
 
-			for (indx = 0;indx<tmpStr.Length;indx++){
+			for (indx = 0;indx<strDatosToW.Length;indx++){
 				// Each character becomes one ASCII byte.
-				tmpArray[indx] = (byte)Asc(tmpStr.Substring(indx, 1));
+				tmpArray[indx] = (byte)Asc(strDatosToW.Substring(indx, 1));
 			}
 
 			// Case 1 sends the same write APDU twice, each with Lc = dataLen (0x20 = 32 bytes), so
@@ -524,7 +522,7 @@ namespace ANamespace
 			writeRecord(1, 0, dataLen, dataLen, ref tmpArray);
 	        // Only the result of the second transmit is checked; a failure on the first one is
 	        // overwritten.
-	        if (retcode != 0){
+	        if (retcode != ModWinsCard.SCARD_S_SUCCESS){
 				return false;
 			}
 	            
@@ -695,8 +693,7 @@ namespace ANamespace
 			if(character.Length == 1)
 			{   
 				System.Text.ASCIIEncoding asciiEncoding = new System.Text.ASCIIEncoding();
-				int intAsciiCode = (int)asciiEncoding.GetBytes(character)[0];
-				return (intAsciiCode);
+				return asciiEncoding.GetBytes(character)[0];
 			}
 			else
 			{
@@ -733,12 +730,12 @@ namespace ANamespace
 			
 			// retcode carries the result of the last transmit, so each check tests only the call
 			// just before it.
-			if (retcode != 0){
+			if (retcode != ModWinsCard.SCARD_S_SUCCESS){
 				return "ERROR";
 			}
 			
 			readRecord(0, dataLen);
-			if (retcode != 0){
+			if (retcode != ModWinsCard.SCARD_S_SUCCESS){
 				return "ERROR";
 			}
 
@@ -783,7 +780,7 @@ namespace ANamespace
 			// The issuer code has to be presented first, before the card accepts writes to its
 			// system files.
 			SubmitIC();
-			if (retcode != 0){
+			if (retcode != ModWinsCard.SCARD_S_SUCCESS){
 				ANamespace.CLoggerNamespace.CLogger.Append("ERROR Card UNSUCCESS", CLoggerNamespace.CLogger.COMM );
 				return false;
 			}
@@ -791,7 +788,7 @@ namespace ANamespace
 			ANamespace.CLoggerNamespace.CLogger.Append("Select FF 02", CLoggerNamespace.CLogger.COMM );
 
 			SelectFile(0xFF, 0x02);
-			if (retcode != 0){
+			if (retcode != ModWinsCard.SCARD_S_SUCCESS){
 				ANamespace.CLoggerNamespace.CLogger.Append("ERROR Card UNSUCCESS", CLoggerNamespace.CLogger.COMM );
 				return false;
 			}
@@ -805,14 +802,14 @@ namespace ANamespace
 
 			// Case 0 skips the duplicate send.
 			writeRecord(0, 0, 4, 4, ref tmpArray);
-			if (retcode != 0){
+			if (retcode != ModWinsCard.SCARD_S_SUCCESS){
 				ANamespace.CLoggerNamespace.CLogger.Append("ERROR Card UNSUCCESS", CLoggerNamespace.CLogger.COMM );
 				return false;
 			}
 
 			ANamespace.CLoggerNamespace.CLogger.Append("Select FF 04", CLoggerNamespace.CLogger.COMM );
 			SelectFile(0xFF, 0x04);
-			if (retcode != 0){
+			if (retcode != ModWinsCard.SCARD_S_SUCCESS){
 				ANamespace.CLoggerNamespace.CLogger.Append("ERROR Card UNSUCCESS", CLoggerNamespace.CLogger.COMM );
 				return false;
 			}
@@ -821,7 +818,7 @@ namespace ANamespace
 			SubmitIC();
 
 			
-			if (retcode != 0){
+			if (retcode != ModWinsCard.SCARD_S_SUCCESS){
 				ANamespace.CLoggerNamespace.CLogger.Append("ERROR Card UNSUCCESS", CLoggerNamespace.CLogger.COMM );
 				return false;
 			}
@@ -838,7 +835,7 @@ namespace ANamespace
 			tmpArray[6] = 0x00;
 
 			writeRecord(0, 0, 6, 6, ref tmpArray);
-			if (retcode !=0){
+			if (retcode != ModWinsCard.SCARD_S_SUCCESS){
 				ANamespace.CLoggerNamespace.CLogger.Append("ERROR Card UNSUCCESS", CLoggerNamespace.CLogger.COMM );
 				return false;
 			}
@@ -854,7 +851,7 @@ namespace ANamespace
 			// Records 0, 1 and 2 of FF 04 define files AA 11, BB 22 and CC 33, with lengths
 			// matching those used by escribirDatos and LeerDatos.
 			writeRecord(0, 1, 6, 6, ref tmpArray);
-			if (retcode !=0){
+			if (retcode != ModWinsCard.SCARD_S_SUCCESS){
 				ANamespace.CLoggerNamespace.CLogger.Append("ERROR Card UNSUCCESS", CLoggerNamespace.CLogger.COMM );
 				return false;
 			}
@@ -869,7 +866,7 @@ namespace ANamespace
 			tmpArray[6] = 0x00;
 
 			writeRecord(0, 2, 6, 6, ref tmpArray);
-			if (retcode !=0){
+			if (retcode != ModWinsCard.SCARD_S_SUCCESS){
 				ANamespace.CLoggerNamespace.CLogger.Append("ERROR Card UNSUCCESS", CLoggerNamespace.CLogger.COMM );
 				return false;
 			}
