@@ -1412,27 +1412,27 @@ namespace GarteLorNamespace
             //Elijo archivos Para Grabar en la Tarjeta
             if (inFileSelected == 1)
             {
-                HiAddr = (byte) 0xAA;//170 en decimal
-                LoAddr = (byte) 17;
+                HiAddr = 0xAA;//170 en decimal
+                LoAddr = 17;
                 dataLen = 10;
             }
             if (inFileSelected == 2)
             {
-                HiAddr =(byte) 0xBB;//187 en decimal
-                LoAddr = (byte) 34;
-                dataLen =(byte) 16;
+                HiAddr = 0xBB;//187 en decimal
+                LoAddr = 34;
+                dataLen = 16;
             }
             if (inFileSelected == 3)
             {
-                HiAddr = (byte)0xCC;//204 en decimal
-                LoAddr = (byte) 51;
-                dataLen = (byte) 32;
+                HiAddr = 0xCC;//204 en decimal
+                LoAddr = 51;
+                dataLen = 32;
             }
             if (inFileSelected == 4)
             {
-                HiAddr = (byte)0xDD;//221 en decimal
-                LoAddr = (byte) 68;
-                dataLen = (byte) 64;
+                HiAddr = 0xDD;//221 en decimal
+                LoAddr = 68;
+                dataLen = 64;
             }
             
 
@@ -1447,34 +1447,31 @@ namespace GarteLorNamespace
 
             //Step 1 --> SelectFile
             SelectFile(HiAddr, LoAddr);
-            if (retcode != 0x0)
+            if (retcode != ModWinsCard.SCARD_S_SUCCESS)
             {
                 return false;
             }
 
             //Step 2 --writeRecord(0, 0, dataLen, dataLen, data to file "Add" for file selected)(in tmpArray())
-            tmpStr = "";
-
-            tmpStr = strDatosToW;
             indx = 0;
             // The rest of the record is zeros, not the bytes of an earlier write.
             Array.Clear(tmpArray, 0, tmpArray.Length);
 
 
             //Generacion del arreglo con los datos en Hexdemical dentro del array tmpArray
-            while (indx < tmpStr.Length)
+            while (indx < strDatosToW.Length)
             {
 
 
                 // Each character becomes one ASCII byte in tmpArray. Non-ASCII characters come out
                 // as the ASCII encoder's replacement byte.
-                tmpArray[indx] = (byte)Asc(tmpStr.Substring(indx, 1));
+                tmpArray[indx] = (byte)Asc(strDatosToW.Substring(indx, 1));
                 indx++;
             }
             //Creo el archivo completo en ASCII dentro de la Tarjeta...
             writeRecord(1, 0, dataLen, dataLen, ref tmpArray);
             // Only the second transmit inside writeRecord sets the retcode checked here.
-            if (retcode != 0x0)
+            if (retcode != ModWinsCard.SCARD_S_SUCCESS)
             {
                 return false;
             }
@@ -1529,7 +1526,7 @@ namespace GarteLorNamespace
             apdu.bP3 = (byte)bytes.Length;
             for (int iIndex1 = 0; iIndex1 < bytes.Length; ++iIndex1)
             {
-                apdu.Data[iIndex1] = (byte)bytes[iIndex1];
+                apdu.Data[iIndex1] = bytes[iIndex1];
             }
 
             apdu.IsSend = true;//-->Se indica que son datos a enviar a la tarjeta
@@ -1537,7 +1534,7 @@ namespace GarteLorNamespace
             CLoggerNamespace.CLogger.Append("SENDING DATA TO CARD - COMMAND SENDER", CLoggerNamespace.CLogger.COMM);
             // A failed transmit returns false. The card's reply is left in sTemp.
             PerformTransmitAPDU(ref apdu);
-            if (retcode != 0x0)
+            if (retcode != ModWinsCard.SCARD_S_SUCCESS)
             {
                 return false;
             }
@@ -1573,7 +1570,7 @@ namespace GarteLorNamespace
             SubmitIC(byICSubmitCode, byCodeNo);
             // ChangePin goes on only if the transmit of the IC code worked. That uses retcode,
             // which is a different field from retCode, the one set by the SCard status calls.
-            if (retcode != 0x0)
+            if (retcode != ModWinsCard.SCARD_S_SUCCESS)
             {
                 return false;
             }
@@ -1592,7 +1589,7 @@ namespace GarteLorNamespace
             apdu.bP3 = 8; //--> 8
             for (int iIndex1 = 0; iIndex1 < bytes.Length; ++iIndex1)
             {
-                apdu.Data[iIndex1] = (byte)bytes[iIndex1];
+                apdu.Data[iIndex1] = bytes[iIndex1];
             }
 
             apdu.IsSend = true;//-->Se indica que son datos a enviar a la tarjeta
@@ -1632,18 +1629,17 @@ namespace GarteLorNamespace
 
             //Prepara la Informacion del APDU a enviar
             apdu.Data = array;
-            System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
             
-            apdu.bCLA = (byte)0x80;    //--> 80
-            apdu.bINS = (byte)0xA4;    //--> A4 - comando para seleccionar file
-            apdu.bP1 = (byte)0;   //--> 0
-            apdu.bP2 =(byte) 0;   //--> 0
+            apdu.bCLA = 0x80;    //--> 80
+            apdu.bINS = 0xA4;    //--> A4 - comando para seleccionar file
+            apdu.bP1 = 0;   //--> 0
+            apdu.bP2 = 0;   //--> 0
             // P3 is fixed at 2, so only byFileID[0] and byFileID[1] are sent. A longer array is
             // still copied into apdu.Data.
-            apdu.bP3 = (byte)2; //--> 2 Length of Bytes To Send...
+            apdu.bP3 = 2; //--> 2 Length of Bytes To Send...
             for (int iIndex1 = 0; iIndex1 < byFileID.Length; ++iIndex1)
             {
-                apdu.Data[iIndex1] = (byte)byFileID[iIndex1];
+                apdu.Data[iIndex1] = byFileID[iIndex1];
             }
 
             apdu.IsSend = true;//-->Se indica que son datos a enviar a la tarjeta
@@ -1686,14 +1682,14 @@ namespace GarteLorNamespace
             System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
             byte[] bytes = encoding.GetBytes(strDataToCard);
 
-            apdu.bCLA = (byte)0x80;    //--> 80
-            apdu.bINS = (byte)0x20;    //--> 20 - comando para submit code
+            apdu.bCLA = 0x80;    //--> 80
+            apdu.bINS = 0x20;    //--> 20 - comando para submit code
             apdu.bP1 = byP1;
-            apdu.bP2 = (byte)0;   //--> 0
-            apdu.bP3 =(byte) 8; //--> 8 Length of Bytes To Send...
+            apdu.bP2 = 0;   //--> 0
+            apdu.bP3 = 8; //--> 8 Length of Bytes To Send...
             for (int iIndex1 = 0; iIndex1 < bytes.Length; ++iIndex1)
             {
-                apdu.Data[iIndex1] = (byte)bytes[iIndex1];
+                apdu.Data[iIndex1] = bytes[iIndex1];
             }
 
             apdu.IsSend = true;//-->Se indica que son datos a enviar a la tarjeta
@@ -1731,10 +1727,10 @@ namespace GarteLorNamespace
             //Prepara la Informacion del APDU a enviar
             apdu.Data = array;
 
-            apdu.bCLA = (byte)0x80;    //--> 80
-            apdu.bINS = (byte)0x14;    //--> 14 - comando para GetCardInfo
+            apdu.bCLA = 0x80;    //--> 80
+            apdu.bINS = 0x14;    //--> 14 - comando para GetCardInfo
             apdu.bP1 = byP1CardInfo;   //--> Ver Especificacion del Metodo
-            apdu.bP2 = (byte)0;   //--> 0
+            apdu.bP2 = 0;   //--> 0
             // IsSend is true, so P3 bytes of apdu.Data are sent rather than read. The response is
             // expected to be only the 2 status bytes.
             apdu.bP3 = byP3CardInfo; //--> Ver Especificacion del Metodo
@@ -1774,18 +1770,17 @@ namespace GarteLorNamespace
         {
             int iIndex;
             byte[] TMPAPDU = new byte[byNewATR.Length];
-            String[] StringArray = new String[14];
             SelectFile(0xFF, 0x07);//Select Lowlevel file
 
             // retcode is set by SCardTransmit in PerformTransmitAPDU, so this only catches a
             // failed transmit. A card status word in RecvBuff is not checked.
-            if (retcode != 0x0)
+            if (retcode != ModWinsCard.SCARD_S_SUCCESS)
             {
                 return false;
             }
             SubmitIC(byICCode, byCodeNo);//Submit IC Code...
 
-            if (retcode != 0x0)
+            if (retcode != ModWinsCard.SCARD_S_SUCCESS)
             {
                 return false;
             }
@@ -1799,8 +1794,6 @@ namespace GarteLorNamespace
                 strATR += String.Format("{0:x2}", TMPAPDU[iIndex]).ToUpper();
             }
             CLoggerNamespace.CLogger.Append("TMPAPDU: " + strATR, CLoggerNamespace.CLogger.COMM);
-            byte byAtrLenght;
-            byAtrLenght = (byte)TMPAPDU.Length;
             int indx;
             byte[] length = new byte[35];
             byte addr;
@@ -1816,7 +1809,7 @@ namespace GarteLorNamespace
                     indx = TMPAPDU.Length - 10;
                     while (indx < TMPAPDU.Length)
                     {
-                        length[addr++] = (byte)TMPAPDU[indx++];
+                        length[addr++] = TMPAPDU[indx++];
                     }
                     break;
                 case 0x0B:
@@ -1824,7 +1817,7 @@ namespace GarteLorNamespace
                     indx = TMPAPDU.Length - 11;
                     while (indx < TMPAPDU.Length)
                     {
-                        length[addr++] = (byte)TMPAPDU[indx++];
+                        length[addr++] = TMPAPDU[indx++];
                     }
                     break;
                 case 0x0C:
@@ -1832,7 +1825,7 @@ namespace GarteLorNamespace
                     indx = TMPAPDU.Length - 12;
                     while (indx < TMPAPDU.Length)
                     {
-                        length[addr++] = (byte)TMPAPDU[indx++];
+                        length[addr++] = TMPAPDU[indx++];
                     }
                     break;
                 case 0x0D:
@@ -1840,7 +1833,7 @@ namespace GarteLorNamespace
                     indx = TMPAPDU.Length - 13;
                     while (indx < TMPAPDU.Length)
                     {
-                        length[addr++] = (byte)TMPAPDU[indx++];
+                        length[addr++] = TMPAPDU[indx++];
                     }
                     break;
                 case 0x0E:
@@ -1848,7 +1841,7 @@ namespace GarteLorNamespace
                     indx = TMPAPDU.Length - 14;
                     while (indx < TMPAPDU.Length)
                     {
-                        length[addr++] = (byte)TMPAPDU[indx++];
+                        length[addr++] = TMPAPDU[indx++];
                     }
                     break;
                 case 0x0F:
@@ -1856,7 +1849,7 @@ namespace GarteLorNamespace
                     indx = TMPAPDU.Length - 15;
                     while (indx < TMPAPDU.Length)
                     {
-                        length[addr++] = (byte)TMPAPDU[indx++];
+                        length[addr++] = TMPAPDU[indx++];
                     }
 
                     break;
@@ -1873,7 +1866,7 @@ namespace GarteLorNamespace
             // up to 15 historical bytes copied from offset 2. The whole 35-byte buffer is copied
             // into apdu.Data first.
             writeRecord(0, 0, 35, 17, ref length);
-            if (retcode != 0x0)
+            if (retcode != ModWinsCard.SCARD_S_SUCCESS)
             {
                 return false;
             }
@@ -1892,24 +1885,24 @@ namespace GarteLorNamespace
         {
             if (caseType == 1)
             {
-                apdu.bCLA = (byte)0x80;
-                apdu.bINS = (byte)0xD2;//(0xD2) es EEPROM control CMD, Writes to smart card memory starting at the address specified
+                apdu.bCLA = 0x80;
+                apdu.bINS = 0xD2;//(0xD2) es EEPROM control CMD, Writes to smart card memory starting at the address specified
                 // caseType 1 sends the write twice: here with P3 = maxLen, then below with P3 =
                 // DataLen. Callers that pass maxLen equal to DataLen get the same APDU twice.
                 apdu.bP1 = RecNo;
-                apdu.bP2 = (byte)0x00;
+                apdu.bP2 = 0x00;
                 apdu.bP3 = maxLen;
                 apdu.IsSend = true;
                 for (i = 0; i < maxLen; i++)
                 {
-                    apdu.Data[i] = (byte)ApduIn[i];
+                    apdu.Data[i] = ApduIn[i];
                 }
                 PerformTransmitAPDU(ref apdu);
             }
-            apdu.bCLA = (byte)0x80;
-            apdu.bINS = (byte)0xD2;//(0xD2) es EEPROM control CMD, Writes to smart card memory starting at the address specified
+            apdu.bCLA = 0x80;
+            apdu.bINS = 0xD2;//(0xD2) es EEPROM control CMD, Writes to smart card memory starting at the address specified
             apdu.bP1 = RecNo;
-            apdu.bP2 = (byte)0x00;
+            apdu.bP2 = 0x00;
             apdu.bP3 = DataLen;
             apdu.IsSend = true;
             // This copies maxLen bytes while P3 is DataLen. PerformTransmitAPDU sends only P3
@@ -1917,7 +1910,7 @@ namespace GarteLorNamespace
             // sending the extra bytes.
             for (i = 0; i < maxLen; i++)
             {
-                apdu.Data[i] = (byte)ApduIn[i];
+                apdu.Data[i] = ApduIn[i];
             }
 
 
@@ -2029,14 +2022,14 @@ namespace GarteLorNamespace
         private void SelectFile(byte HiAddr, byte LoAddr)
         {
             apdu.Data = array;
-            apdu.bCLA = (byte)0x80;
-            apdu.bINS = (byte)0xA4;
-            apdu.bP1 = (byte)0x00;
-            apdu.bP2 = (byte)0x00;
-            apdu.bP3 = (byte)0x02;
+            apdu.bCLA = 0x80;
+            apdu.bINS = 0xA4;
+            apdu.bP1 = 0x00;
+            apdu.bP2 = 0x00;
+            apdu.bP3 = 0x02;
 
-            apdu.Data[0] = (byte)HiAddr;
-            apdu.Data[1] = (byte)LoAddr;
+            apdu.Data[0] = HiAddr;
+            apdu.Data[1] = LoAddr;
             apdu.IsSend = true;
             PerformTransmitAPDU(ref apdu);
         }
@@ -2055,9 +2048,7 @@ namespace GarteLorNamespace
             if (character.Length == 1)
             {
                 System.Text.ASCIIEncoding asciiEncoding = new System.Text.ASCIIEncoding();
-                int intAsciiCode = -1;
-                intAsciiCode = (int)asciiEncoding.GetBytes(character)[0];                
-                return (intAsciiCode);
+                return asciiEncoding.GetBytes(character)[0];
             }
             else
             {
@@ -2100,27 +2091,27 @@ namespace GarteLorNamespace
 
             if (inFileSelector == 1)
             {
-                HiAddr = (byte)0xAA;//170 en decimal
-                LoAddr = (byte)17;
+                HiAddr = 0xAA;//170 en decimal
+                LoAddr = 17;
                 dataLen = 10;
             }
             if (inFileSelector == 2)
             {
-                HiAddr =(byte) 0xBB;//187 en decimal
-                LoAddr = (byte) 34;
-                dataLen = (byte) 16;
+                HiAddr = 0xBB;//187 en decimal
+                LoAddr = 34;
+                dataLen = 16;
             }
             if (inFileSelector == 3)
             {
-                HiAddr = (byte)0xCC;//204 en decimal
-                LoAddr = (byte) 51;
-                dataLen =(byte) 32;
+                HiAddr = 0xCC;//204 en decimal
+                LoAddr = 51;
+                dataLen = 32;
             }
             if (inFileSelector == 4)
             {
-                HiAddr = (byte)0xDD;//221 en decimal
-                LoAddr = (byte) 68;
-                dataLen = (byte) 64;
+                HiAddr = 0xDD;//221 en decimal
+                LoAddr = 68;
+                dataLen = 64;
             }
 
 
@@ -2129,15 +2120,15 @@ namespace GarteLorNamespace
             //Seleccion de Archivo en la Tarjeta
 
             SelectFile(HiAddr, LoAddr);
-            if (retcode != 0x0)
+            if (retcode != ModWinsCard.SCARD_S_SUCCESS)
             {
                 return "ERROR";
             }
 
 
             //Leo el archivo en tarjeta
-            readRecord((byte)0x0, dataLen);
-            if (retcode != 0x0)
+            readRecord(0x0, dataLen);
+            if (retcode != ModWinsCard.SCARD_S_SUCCESS)
             {
                 return "ERROR";
             }
@@ -2171,10 +2162,10 @@ namespace GarteLorNamespace
         private void readRecord(byte RecNo, byte dataLen)
         {
             apdu.Data = array;
-            apdu.bCLA = (byte)0x80;
-            apdu.bINS = (byte)0xB2;
+            apdu.bCLA = 0x80;
+            apdu.bINS = 0xB2;
             apdu.bP1 = RecNo;
-            apdu.bP2 = (byte)0x00;
+            apdu.bP2 = 0x00;
             apdu.bP3 = dataLen;
             apdu.IsSend = false;
             PerformTransmitAPDU(ref apdu);
@@ -2190,16 +2181,16 @@ namespace GarteLorNamespace
             CLoggerNamespace.CLogger.Append("Submit Code", CLoggerNamespace.CLogger.COMM);
             SubmitIC(byFormatoICCode, byCodeNo);
 
-            if (retcode != 0x0)
+            if (retcode != ModWinsCard.SCARD_S_SUCCESS)
             {
                 CLoggerNamespace.CLogger.Append("ERROR Card UNSUCCESS", CLoggerNamespace.CLogger.COMM);
                 return false;
             }
 
             CLoggerNamespace.CLogger.Append("Select FF 02", CLoggerNamespace.CLogger.COMM);
-            SelectFile((byte)0xFF, (byte)0x02);
+            SelectFile(0xFF, 0x02);
 
-            if (retcode != 0x0)
+            if (retcode != ModWinsCard.SCARD_S_SUCCESS)
             {
                 CLoggerNamespace.CLogger.Append("ERROR Card UNSUCCESS", CLoggerNamespace.CLogger.COMM);
                 return false;
@@ -2212,7 +2203,7 @@ namespace GarteLorNamespace
             // caseType 0 sends this 4-byte record once to the file FF 02 selected above.
             writeRecord(0, 0, 0x04, 0x04, ref tmpArray);
 
-            if (retcode != 0x0)
+            if (retcode != ModWinsCard.SCARD_S_SUCCESS)
             {
                 CLoggerNamespace.CLogger.Append("ERROR Card UNSUCCESS", CLoggerNamespace.CLogger.COMM);
                 return false;
@@ -2224,9 +2215,9 @@ namespace GarteLorNamespace
             *	User File 0x AA 11 is defined
             */
             CLoggerNamespace.CLogger.Append("Select FF 04", CLoggerNamespace.CLogger.COMM);
-            SelectFile((byte)0xFF, (byte)0x04);
+            SelectFile(0xFF, 0x04);
 
-            if (retcode != 0x0)
+            if (retcode != ModWinsCard.SCARD_S_SUCCESS)
             {
                 CLoggerNamespace.CLogger.Append("ERROR Card UNSUCCESS", CLoggerNamespace.CLogger.COMM);
                 return false;
@@ -2235,7 +2226,7 @@ namespace GarteLorNamespace
             SubmitIC(byFormatoICCode, byCodeNo);
 
 
-            if (retcode != 0x0) // ERROR Card return
+            if (retcode != ModWinsCard.SCARD_S_SUCCESS) // ERROR Card return
             {
                 CLoggerNamespace.CLogger.Append("ERROR Card UNSUCCESS", CLoggerNamespace.CLogger.COMM);
                 return false;
@@ -2260,7 +2251,7 @@ namespace GarteLorNamespace
 
             writeRecord(0, 0, 0x06, 0x06, ref tmpArray);
 
-            if (retcode != 0x0)
+            if (retcode != ModWinsCard.SCARD_S_SUCCESS)
             {
                 CLoggerNamespace.CLogger.Append("ERROR Card UNSUCCESS", CLoggerNamespace.CLogger.COMM);
                 return false;
@@ -2284,7 +2275,7 @@ namespace GarteLorNamespace
             // file definitions in this order.
             writeRecord(0, 1, 0x06, 0x06, ref tmpArray);
 
-            if (retcode != 0x0)
+            if (retcode != ModWinsCard.SCARD_S_SUCCESS)
             {
                 CLoggerNamespace.CLogger.Append("ERROR Card UNSUCCESS", CLoggerNamespace.CLogger.COMM);
                 return false;
@@ -2307,7 +2298,7 @@ namespace GarteLorNamespace
 
             writeRecord(0, 2, 0x06, 0x06, ref tmpArray);
 
-            if (retcode != 0x0)
+            if (retcode != ModWinsCard.SCARD_S_SUCCESS)
             {
                 CLoggerNamespace.CLogger.Append("ERROR Card UNSUCCESS", CLoggerNamespace.CLogger.COMM);
                 return false;
@@ -2328,23 +2319,23 @@ namespace GarteLorNamespace
         {
 
             apdu.Data = array;
-            apdu.bCLA = (byte)0x80;
-            apdu.bINS = (byte)0x20;
+            apdu.bCLA = 0x80;
+            apdu.bINS = 0x20;
             apdu.bP1 = byCodeNo;
-            apdu.bP2 = (byte)0x00;
-            apdu.bP3 = (byte)0x08;
+            apdu.bP2 = 0x00;
+            apdu.bP3 = 0x08;
 
 
             // byICCode must hold at least 8 bytes, or this throws. Bytes after the eighth are
             // ignored.
-            apdu.Data[0] = (byte) byICCode[0];
-            apdu.Data[1] = (byte) byICCode[1];
-            apdu.Data[2] = (byte) byICCode[2];
-            apdu.Data[3] = (byte) byICCode[3];
-            apdu.Data[4] = (byte) byICCode[4];
-            apdu.Data[5] = (byte) byICCode[5];
-            apdu.Data[6] = (byte) byICCode[6];
-            apdu.Data[7] = (byte) byICCode[7];
+            apdu.Data[0] = byICCode[0];
+            apdu.Data[1] = byICCode[1];
+            apdu.Data[2] = byICCode[2];
+            apdu.Data[3] = byICCode[3];
+            apdu.Data[4] = byICCode[4];
+            apdu.Data[5] = byICCode[5];
+            apdu.Data[6] = byICCode[6];
+            apdu.Data[7] = byICCode[7];
             apdu.IsSend = true;
             CLoggerNamespace.CLogger.Append("Submit IC", CLoggerNamespace.CLogger.COMM);
             PerformTransmitAPDU(ref apdu);
