@@ -1484,7 +1484,7 @@ namespace GarteLorNamespace
             len = 0;
             // The ATR read here only shows the card still answers after the write. The hex text
             // built below is left in tmpStr and is not returned.
-            retCode = ModWinsCard.SCardStatus(hCard, _strLectora, ref pdwState, ref len, ref Protocol, ref pbAtr[0], ref pcbAtrLen);
+            retCode = ModWinsCard.SCardStatus(hCard, _strLectora, ref len, ref pdwState, ref Protocol, ref pbAtr[0], ref pcbAtrLen);
             if (retCode != ModWinsCard.SCARD_S_SUCCESS)
             {
                 CLoggerNamespace.CLogger.Append("retCode != ModWinsCard.SCARD_S_SUCCESS", CLoggerNamespace.CLogger.COMM);
@@ -1545,7 +1545,7 @@ namespace GarteLorNamespace
             iPdwStatus = 0;
             cching = 0;
 
-           retCode = ModWinsCard.SCardStatus(hCard, _strLectora, ref iPdwStatus, ref cching, ref Protocol, ref pbAtr[0], ref cch);
+           retCode = ModWinsCard.SCardStatus(hCard, _strLectora, ref cching, ref iPdwStatus, ref Protocol, ref pbAtr[0], ref cch);
            
             if (retCode != ModWinsCard.SCARD_S_SUCCESS)
             {
@@ -1603,7 +1603,7 @@ namespace GarteLorNamespace
             iPdwStatus = 0;
             cching = 0;
 
-            retCode = ModWinsCard.SCardStatus(hCard, _strLectora, ref iPdwStatus, ref cching, ref Protocol, ref pbAtr[0], ref cch);
+            retCode = ModWinsCard.SCardStatus(hCard, _strLectora, ref cching, ref iPdwStatus, ref Protocol, ref pbAtr[0], ref cch);
 
             if (retCode != ModWinsCard.SCARD_S_SUCCESS)
             {
@@ -1653,7 +1653,7 @@ namespace GarteLorNamespace
             iPdwStatus = 0;
             cching = 0;
 
-            retCode = ModWinsCard.SCardStatus(hCard, _strLectora, ref iPdwStatus, ref cching, ref Protocol, ref pbAtr[0], ref cch);
+            retCode = ModWinsCard.SCardStatus(hCard, _strLectora, ref cching, ref iPdwStatus, ref Protocol, ref pbAtr[0], ref cch);
 
             if (retCode != ModWinsCard.SCARD_S_SUCCESS)
             {
@@ -1703,7 +1703,7 @@ namespace GarteLorNamespace
             iPdwStatus = 0;
             cching = 0;
 
-            retCode = ModWinsCard.SCardStatus(hCard, _strLectora, ref iPdwStatus, ref cching, ref Protocol, ref pbAtr[0], ref cch);
+            retCode = ModWinsCard.SCardStatus(hCard, _strLectora, ref cching, ref iPdwStatus, ref Protocol, ref pbAtr[0], ref cch);
 
             if (retCode != ModWinsCard.SCARD_S_SUCCESS)
             {
@@ -1746,7 +1746,7 @@ namespace GarteLorNamespace
             iPdwStatus = 0;
             cching = 0;
 
-            retCode = ModWinsCard.SCardStatus(hCard, _strLectora, ref iPdwStatus, ref cching, ref Protocol, ref pbAtr[0], ref cch);
+            retCode = ModWinsCard.SCardStatus(hCard, _strLectora, ref cching, ref iPdwStatus, ref Protocol, ref pbAtr[0], ref cch);
 
             if (retCode != ModWinsCard.SCARD_S_SUCCESS)
             {
@@ -2461,7 +2461,7 @@ namespace GarteLorNamespace
             int len = 0;
 
             // pbAtr holds the 32 bytes that cch says. cch is then the ATR's length, the loop bound.
-            retCode = ModWinsCard.SCardStatus(hCard, _strLectora, ref state, ref len, ref Protocol, ref pbAtr[0], ref cch);
+            retCode = ModWinsCard.SCardStatus(hCard, _strLectora, ref len, ref state, ref Protocol, ref pbAtr[0], ref cch);
 
             if (retCode != ModWinsCard.SCARD_S_SUCCESS)
                 return "ERROR";
